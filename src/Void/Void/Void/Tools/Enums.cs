@@ -1,0 +1,11 @@
+namespace Tools.it {
+    enum Particles {
+        rain,
+        fog,
+        soul,
+        death,
+        plume,
+        soulGrab,
+        fireball
+    }
+}
