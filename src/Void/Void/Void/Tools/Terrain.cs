@@ -138,7 +138,7 @@ namespace Tools {
             origin = new Vector2(body.Width / 2, body.Height / 2);
             lightOrigin = new Vector2(light.Width / 2, light.Height / 2);
 
-            myBody = FarseerPhysics.Factories.BodyFactory.CreateCircle(Tools.it.Game.world, origin.X / 100, 0.5f, position / 100);
+            myBody = FarseerPhysics.Factories.BodyFactory.CreateCircle(Tools.it.Game.world, origin.X / 100, 0.5f, this.position / 100);
 
             myBody.BodyType = FarseerPhysics.Dynamics.BodyType.Dynamic;
             myBody.Restitution = 0.2f;
@@ -146,7 +146,7 @@ namespace Tools {
 
             myBody.OnCollision += myBody_OnCollision;
             jumpCooldown.Restart();
-            cloudPosition = position;
+            cloudPosition = this.position;
             cloudOrigin = new Vector2(cloud.Width / 2, cloud.Height / 2);
             startPosition = this.position;
         }
