@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 namespace Tools.it {
     class Input {
         public Func<KeyboardState> readKeyboard = Keyboard.GetState;
-        public Func<PlayerIndex, GamePadState> readGamePad = GamePad.GetState;
         public KeyboardState keyboard;
         public GamePadState[] gamePads = new GamePadState[4], lastGamePads = new GamePadState[4];
 
@@ -13,7 +12,7 @@ namespace Tools.it {
             keyboard = readKeyboard();
             for (int i = 0; i < gamePads.Length; i++) {
                 lastGamePads[i] = gamePads[i];
-                gamePads[i] = readGamePad((PlayerIndex)i);
+                gamePads[i] = GamePad.GetState((PlayerIndex)i);
             }
         }
 
