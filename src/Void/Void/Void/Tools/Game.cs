@@ -83,8 +83,10 @@ namespace Tools.it {
         }
 
         public static void RestartLevel() {
-            if (!File.Exists(ContentPath("Levels/" + currentLevel + ".txt"))) {
+            string file = ContentPath("Levels/" + currentLevel + ".txt");
+            if (!File.Exists(file)) {
                 currentLevel = 0;
+                file = ContentPath("Levels/0.txt");
             }
             world = new World(gravity);
             terrain = new List<Terrain>();
@@ -95,7 +97,7 @@ namespace Tools.it {
             fireballManager = new FireballManager();
             signManager = new SignManager();
             player = null;
-            foreach (string line in File.ReadAllLines(ContentPath("Levels/" + currentLevel + ".txt"))) {
+            foreach (string line in File.ReadAllLines(file)) {
                 string[] item = line.Split(' ');
                 float number = float.Parse(item[1], CultureInfo.InvariantCulture);
                 switch (item[0]) {
@@ -129,7 +131,7 @@ namespace Tools.it {
         }
 
         public static void DrawTexture(Texture2D texture, Vector2 position, Color color, Vector2 origin, float rotation, float scale) {
-            spriteBatch.Draw(texture, position, null, color, rotation, origin, scale, SpriteEffects.None, 0);
+            DrawTexture(texture, position, color, origin, new Vector2(scale), rotation);
         }
 
         public static void DrawTexture(Texture2D texture, Vector2 position, Color color, Vector2 origin, Vector2 scale, float rotation) {
