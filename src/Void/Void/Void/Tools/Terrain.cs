@@ -458,8 +458,8 @@ namespace Tools {
             uint[] data = new uint[texture.Width * texture.Height];
             texture.GetData(data);
             FarseerPhysics.Common.Vertices vertices = FarseerPhysics.Common.PolygonTools.CreatePolygon(data, texture.Width, false);
-            Vector2 centroid = new Vector2(0.01f);
-            vertices.Scale(ref centroid);
+            Vector2 scale = new Vector2(0.01f);
+            vertices.Scale(ref scale);
             polygonList = FarseerPhysics.Common.Decomposition.BayazitDecomposer.ConvexPartition(vertices);
         }
     }
@@ -547,8 +547,8 @@ namespace Tools {
             uint[] data = new uint[texture.Width * texture.Height];
             texture.GetData(data);
             FarseerPhysics.Common.Vertices vertices = FarseerPhysics.Common.PolygonTools.CreatePolygon(data, texture.Width, false);
-            Vector2 centroid = new Vector2(0.01f);
-            vertices.Scale(ref centroid);
+            Vector2 scale = new Vector2(0.01f);
+            vertices.Scale(ref scale);
             polygonList = FarseerPhysics.Common.Decomposition.BayazitDecomposer.ConvexPartition(vertices);
         }
     }
