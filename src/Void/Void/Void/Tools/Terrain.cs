@@ -354,7 +354,7 @@ namespace Tools {
         public Body body;
         public static Texture2D bridgeStep = Tools.it.Game.GetTexture("pixel");
         public static Vector2 scale, origin;
-        public Bridge(Vector2 point1, Body joint, float heightOffset) {
+        public Bridge(Vector2 point1, Body anchor, float heightOffset) {
             body = new FarseerPhysics.Dynamics.Body(Tools.it.Game.world);
             body.BodyType = BodyType.Dynamic;
             body.Position = point1 - new Vector2(0, heightOffset / 100);
@@ -365,12 +365,12 @@ namespace Tools {
             origin = new Vector2(.5f, .5f);
             body.CreateFixture(bodyShape);
 
-            FarseerPhysics.Dynamics.Joints.RevoluteJoint joints = FarseerPhysics.Factories.JointFactory.CreateRevoluteJoint(joint, body, Vector2.Zero);
-            joints.LowerLimit = -0.45378563f;
-            joints.UpperLimit = 0.45378563f;
-            joints.LimitEnabled = true;
+            FarseerPhysics.Dynamics.Joints.RevoluteJoint joint = FarseerPhysics.Factories.JointFactory.CreateRevoluteJoint(anchor, body, Vector2.Zero);
+            joint.LowerLimit = -0.45378563f;
+            joint.UpperLimit = 0.45378563f;
+            joint.LimitEnabled = true;
 
-            Tools.it.Game.world.AddJoint(joints);
+            Tools.it.Game.world.AddJoint(joint);
         }
 
         public void Draw() {
@@ -380,9 +380,9 @@ namespace Tools {
 
     class BridgeManager {
         public List<Bridge> bridges = new List<Bridge>();
-        public void AddBridgePoint(Vector2 point, Body joint, float heightOffset) {
+        public void AddBridgePoint(Vector2 point, Body anchor, float heightOffset) {
             Console.WriteLine(point);
-            bridges.Add(new Bridge(point, joint, heightOffset));
+            bridges.Add(new Bridge(point, anchor, heightOffset));
         }
 
         public void Draw() {
