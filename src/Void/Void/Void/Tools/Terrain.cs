@@ -115,7 +115,7 @@ namespace Tools {
         public Body myBody;
         private Stopwatch jumpCooldown = new Stopwatch();
         private Stopwatch lightningCooldown = new Stopwatch();
-        private int lightingTime = 5000;
+        private int lightningTime = 5000;
         private Random rand = new Random();
         private Color lightColor = new Color(200, 200, 200, 200);
         private float eyeOffset;
